@@ -162,9 +162,9 @@ namespace 商品查询
                 {
                     string content = client.GetAsync(string.Format("http://search.anccnet.com/searchResult2.aspx?keyword={0}", key)).Result.Content.ReadAsStringAsync().Result;
                     // Line breaks are removed because "." in the <dt>/<dd> patterns does not match
-                    // a newline. A tag pair split over lines would otherwise be missed. Only
-                    // "\r\n" is removed, so a lone "\n" still blocks a match.
-                    return content.Replace("\r\n", "");
+                    // a newline. A tag pair split over lines would otherwise be missed. Both
+                    // "\r\n" and a lone "\n" are removed.
+                    return content.Replace("\r\n", "").Replace("\n", "");
                 }
                 return "";
             }
