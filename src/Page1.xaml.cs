@@ -32,7 +32,8 @@ namespace 商品查询
                     requestAction(req);
                 }
                 // The response is disposed as soon as responseFunc returns, so responseFunc must
-                // finish reading the stream first.
+                // finish reading the stream first. Without one, the image is read from a copy in
+                // memory, as an Image needs its stream open for its whole life.
                 using (var res = req.GetResponse())
                 {
                     if (responseFunc != null)
@@ -41,7 +42,10 @@ namespace 商品查询
                     }
                     else
                     {
-                        return System.Drawing.Image.FromStream(res.GetResponseStream());
+                        var ms = new System.IO.MemoryStream();
+                        res.GetResponseStream().CopyTo(ms);
+                        ms.Position = 0;
+                        return System.Drawing.Image.FromStream(ms);
                     }
                 }
             }
@@ -149,24 +153,26 @@ namespace 商品查询
             try
             {
 
-                var client = new HttpClient();
-
-                // Both requests carry this Referrer header.
-                client.DefaultRequestHeaders.Referrer = new Uri("http://www.gds.org.cn/");
-
-                // The search is sent only after this session request returns OK, and on the same
-                // client, so cookies from this call go with the search. Any other status or any
-                // exception gives "", which yields an empty list.
-                string statusCode = client.GetAsync("http://search.anccnet.com/writeSession.aspx?responseResult=check_ok").Result.StatusCode.ToString();
-                if (statusCode == "OK")
+                using (var client = new HttpClient())
                 {
-                    string content = client.GetAsync(string.Format("http://search.anccnet.com/searchResult2.aspx?keyword={0}", key)).Result.Content.ReadAsStringAsync().Result;
-                    // Line breaks are removed because "." in the <dt>/<dd> patterns does not match
-                    // a newline. A tag pair split over lines would otherwise be missed. Both
-                    // "\r\n" and a lone "\n" are removed.
-                    return content.Replace("\r\n", "").Replace("\n", "");
+
+                    // Both requests carry this Referrer header.
+                    client.DefaultRequestHeaders.Referrer = new Uri("http://www.gds.org.cn/");
+
+                    // The search is sent only after this session request returns OK, and on the same
+                    // client, so cookies from this call go with the search. Any other status or any
+                    // exception gives "", which yields an empty list.
+                    string statusCode = client.GetAsync("http://search.anccnet.com/writeSession.aspx?responseResult=check_ok").Result.StatusCode.ToString();
+                    if (statusCode == "OK")
+                    {
+                        string content = client.GetAsync(string.Format("http://search.anccnet.com/searchResult2.aspx?keyword={0}", key)).Result.Content.ReadAsStringAsync().Result;
+                        // Line breaks are removed because "." in the <dt>/<dd> patterns does not match
+                        // a newline. A tag pair split over lines would otherwise be missed. Both
+                        // "\r\n" and a lone "\n" are removed.
+                        return content.Replace("\r\n", "").Replace("\n", "");
+                    }
+                    return "";
                 }
-                return "";
             }
             catch
             {
